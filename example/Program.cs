@@ -1,12 +1,19 @@
 // The host's part: loads the plug-ins as the game's loader does, then plays a short session in the
 // game stand-in and prints what the plug-ins changed.
 using System;
+using System.IO;
 using BepInEx.IL2CPP;
+using BulletWeaponPlus;
 using GameData;
+using GTFO.API;
+using MTFO.Managers;
 
 var gameFolder = args.Length > 0 ? args[0] : "game";
-IL2CPPChainloader.LoadPlugins(gameFolder, typeof(RunAndGun.BasePlugin).Assembly, typeof(OldBioADS.EntryPoint).Assembly);
+ConfigManager.CustomPath = Path.Combine(gameFolder, "Custom");
+IL2CPPChainloader.LoadPlugins(gameFolder, typeof(RunAndGun.BasePlugin).Assembly, typeof(OldBioADS.EntryPoint).Assembly, typeof(Plugin).Assembly);
 GameDataInit.Initialize();
+AssetAPI.InvokeOnStartupAssetsLoaded();
+Console.WriteLine($"settings file: {CustomDatablockManager.FilePath}, archetype IDs kept: [{string.Join(", ", CustomDatablockManager.Settings.Keys)}]");
 
 var player = StandInLevel.Build();
 new PLOC_Run(player).Enter();

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the members the plug-ins call, with real vector and rotation
-// maths, game objects and components, and the frame step (Frame.Step) that the host calls.
+// maths, game objects and components, sphere colliders for Physics queries, and the frame step
+// (Frame.Step) that the host calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -133,6 +134,15 @@ namespace UnityEngine
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
     }
 
+    public static class LayerMask
+    {
+        private static readonly string[] s_Names = { "Default", "Default_NoGraph", "Default_BlockGraph", "ProjectileBlocker", "Dynamic", "PlayerMover", "PlayerSynced", "EnemyDamagable" };
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < s_Names.Length ? s_Names[layer] : "";
+        public static int NameToLayer(string layerName) => Array.IndexOf(s_Names, layerName);
+        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, layer) => mask | 1 << layer);
+    }
+
     public static class Random
     {
         private static readonly System.Random s_Random = new(1);
@@ -206,6 +216,15 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() where T : class => m_Components.OfType<T>().FirstOrDefault();
+
+        /// <summary>A primitive has a collider and a renderer, and all primitives share one default material.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var primitive = new GameObject(type.ToString());
+            primitive.AddComponent<Renderer>().sharedMaterial = Material.s_Default;
+            primitive.AddComponent<SphereCollider>();
+            return primitive;
+        }
 
         public T[] GetComponentsInChildren<T>() where T : class =>
             m_Components.OfType<T>().Concat(transform.m_Children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
@@ -346,9 +365,177 @@ namespace UnityEngine
                 behaviour.SendMessage("Start");
             }
             foreach (var behaviour in behaviours) behaviour.SendMessage("FixedUpdate");
+            Physics.Simulate(deltaTime);
             foreach (var behaviour in behaviours) behaviour.SendMessage("Update");
             foreach (var routine in s_Coroutines.ToList())
                 if (!routine.MoveNext()) s_Coroutines.Remove(routine);
+        }
+    }
+
+    public enum PrimitiveType { Sphere, Cylinder }
+
+    public class Shader
+    {
+        public string name;
+
+        public static Shader Find(string name) => new() { name = name };
+    }
+
+    public class Material
+    {
+        internal static readonly Material s_Default = new();
+        private readonly Dictionary<string, object> m_Properties = new();
+
+        public Color color;
+        public Shader shader;
+
+        private Material() { }
+        public Material(Material source)
+        {
+            color = source.color;
+            shader = source.shader;
+            m_Properties = new(source.m_Properties);
+        }
+
+        public void SetColor(string name, Color value) => m_Properties[name] = value;
+        public void SetFloat(string name, float value) => m_Properties[name] = value;
+        public Color GetColor(string name) => (Color)m_Properties[name];
+        public float GetFloat(string name) => (float)m_Properties[name];
+    }
+
+    public class Renderer : Component
+    {
+        private bool m_OwnMaterial;
+
+        public Material sharedMaterial;
+
+        /// <summary>The renderer's own copy of its material, made on first use.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!m_OwnMaterial) sharedMaterial = new Material(sharedMaterial);
+                m_OwnMaterial = true;
+                return sharedMaterial;
+            }
+            set => sharedMaterial = value;
+        }
+    }
+
+    public class Animator : Component
+    {
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer) { }
+    }
+
+    public struct Ray
+    {
+        public Vector3 origin, direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point, normal;
+        public float distance;
+        public Collider collider;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point, normal;
+    }
+
+    public class Collision
+    {
+        public Collider collider;
+        public ContactPoint[] contacts;
+    }
+
+    public class Collider : Component { }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f;
+
+        internal Vector3 WorldCenter => transform.position + center;
+    }
+
+    public class Rigidbody : Component
+    {
+        internal readonly HashSet<Collider> m_Touching = new();
+
+        public Vector3 velocity;
+        public bool useGravity = true;
+    }
+
+    /// <summary>Queries on the sphere colliders of active objects whose layer is in the mask.</summary>
+    public static class Physics
+    {
+        public static Vector3 gravity = new(0f, -9.81f, 0f);
+
+        /// <summary>The nearest hit within the distance; a ray that starts inside a collider passes through it.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            foreach (var collider in Colliders(layerMask))
+            {
+                var toCenter = collider.WorldCenter - ray.origin;
+                float along = Vector3.Dot(toCenter, ray.direction), offAxis = Vector3.Dot(toCenter, toCenter) - along * along, squared = collider.radius * collider.radius;
+                if (toCenter.magnitude <= collider.radius || along < 0f || offAxis > squared) continue;
+                float distance = along - MathF.Sqrt(squared - offAxis);
+                if (distance > maxDistance || hitInfo.collider != null && distance >= hitInfo.distance) continue;
+                var point = ray.origin + ray.direction * distance;
+                hitInfo = new RaycastHit { point = point, normal = (point - collider.WorldCenter).normalized, distance = distance, collider = collider };
+            }
+            return hitInfo.collider != null;
+        }
+
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Raycast(new Ray(start, end - start), out _, Vector3.Distance(start, end), layerMask);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => OverlapCapsule(position, position, radius, layerMask);
+
+        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask) =>
+            Colliders(layerMask).Where(c => DistanceToSegment(c.WorldCenter, point0, point1) <= radius + c.radius).ToArray();
+
+        private static IEnumerable<SphereCollider> Colliders(int layerMask) =>
+            GameObject.s_All.Where(g => g.activeInHierarchy && (layerMask & 1 << g.layer) != 0).SelectMany(g => g.m_Components.OfType<SphereCollider>()).ToList();
+
+        private static float DistanceToSegment(Vector3 point, Vector3 start, Vector3 end)
+        {
+            var segment = end - start;
+            float length = Vector3.Dot(segment, segment);
+            float t = length > 0f ? Mathf.Clamp(Vector3.Dot(point - start, segment) / length, 0f, 1f) : 0f;
+            return Vector3.Distance(point, start + segment * t);
+        }
+
+        /// <summary>Moves each rigidbody; OnCollisionEnter is sent on its first contact with another collider.</summary>
+        internal static void Simulate(float deltaTime)
+        {
+            foreach (var body in GameObject.s_All.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody>()).Where(b => b != null).ToList())
+            {
+                if (body.useGravity) body.velocity += gravity * deltaTime;
+                var own = body.GetComponent<SphereCollider>();
+                var from = own?.WorldCenter ?? default;
+                body.transform.position += body.velocity * deltaTime;
+                if (own == null) continue;
+
+                foreach (var other in Colliders(~0).Where(c => c.gameObject != body.gameObject))
+                {
+                    if (DistanceToSegment(other.WorldCenter, from, own.WorldCenter) > own.radius + other.radius) body.m_Touching.Remove(other);
+                    else if (body.m_Touching.Add(other))
+                    {
+                        var normal = (own.WorldCenter - other.WorldCenter).normalized;
+                        var collision = new Collision { collider = other, contacts = new[] { new ContactPoint { point = other.WorldCenter + normal * other.radius, normal = normal } } };
+                        foreach (var behaviour in body.gameObject.m_Components.OfType<MonoBehaviour>().ToList()) behaviour.SendMessage("OnCollisionEnter", collision);
+                    }
+                }
+            }
         }
     }
 }

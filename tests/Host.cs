@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using BepInEx.IL2CPP;
 using GameData;
+using GTFO.API;
+using MTFO.Managers;
+using UnhollowerRuntimeLib;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,10 +14,15 @@ static class Host
 {
     public static readonly string GameFolder = Path.Combine(Path.GetTempPath(), "plugin-tests-" + Guid.NewGuid());
     public static readonly string LoadLog;
+    public static readonly bool RegisteredBeforeStartupAssets;
 
     static Host()
     {
-        LoadLog = Capture(() => IL2CPPChainloader.LoadPlugins(GameFolder, typeof(RunAndGun.BasePlugin).Assembly, typeof(OldBioADS.EntryPoint).Assembly));
+        ConfigManager.CustomPath = Path.Combine(GameFolder, "Custom");
+        LoadLog = Capture(() => IL2CPPChainloader.LoadPlugins(GameFolder, typeof(RunAndGun.BasePlugin).Assembly, typeof(OldBioADS.EntryPoint).Assembly, typeof(BulletWeaponPlus.Plugin).Assembly));
+        RegisteredBeforeStartupAssets = ClassInjector.IsTypeRegisteredInIl2Cpp(typeof(BulletWeaponPlus.BulletWeaponPlus));
+        GameDataInit.Initialize();
+        AssetAPI.InvokeOnStartupAssetsLoaded();
     }
 
     /// <summary>Fresh game data, as at the start of a session.</summary>

@@ -47,7 +47,7 @@ namespace BulletWeaponPlus {
                 Config = JsonSerializer.Deserialize<List<AdvancedArchetypeDatablock>>(FileContent, JsonSerializerOptions);
             }
 
-            if (FileContent == null) {
+            if (Config == null) {
                 L.Error("Error reading AdvancedArchetype datablock - Deserialized content is null!");
                 return;
             }

@@ -2,11 +2,14 @@
 // game stand-in and prints what the plug-ins changed.
 using System;
 using System.IO;
+using System.Linq;
 using BepInEx.IL2CPP;
 using BulletWeaponPlus;
 using GameData;
 using GTFO.API;
 using MTFO.Managers;
+using FX_EffectSystem;
+using UnityEngine;
 
 var gameFolder = args.Length > 0 ? args[0] : "game";
 ConfigManager.CustomPath = Path.Combine(gameFolder, "Custom");
@@ -28,3 +31,22 @@ Console.WriteLine($"bio tracker: saw aiming {StandInLevel.BioTracker.m_TaggedWhi
 var fps = GameDataBlockBase<ItemFPSSettingsDataBlock>.GetBlock(10);
 Console.WriteLine($"item FPS settings 10: zoom position {fps.localPosZoom}, zoom rotation {fps.localRotZoom}");
 Console.WriteLine($"item 28: crosshair when aiming {GameDataBlockBase<ItemDataBlock>.GetBlock(28).ShowCrosshairWhenAiming}");
+
+foreach (var archetype in GameDataBlockBase<ArchetypeDataBlock>.GetAllBlocks())
+{
+    player = StandInLevel.Build();
+    var weapon = StandInLevel.SpawnWeapon(archetype.persistentID);
+    weapon.OnWield();
+    weapon.m_archeType.m_firing = true;
+    for (int frame = 0; frame < 6; frame++) Frame.Step();
+    var firingShotDelay = archetype.ShotDelay;
+    weapon.m_archeType.m_firing = false;
+    for (int frame = 0; frame < 10; frame++) Frame.Step();
+    weapon.OnUnWield();
+
+    Console.WriteLine($"{archetype.PublicName} ({archetype.persistentID}): component {weapon.GetComponent<BulletWeaponPlus.BulletWeaponPlus>()?.GetType().Name ?? "none"}, clip {weapon.m_clip}/{weapon.ClipSize}, fired bullets {player.Sync.FiredBullets}, owner noise {player.Noise}");
+    Console.WriteLine($"  enemy health {string.Join(", ", StandInLevel.Enemies.Select(e => e.Health))}, teammate health {StandInLevel.Teammate.Health}");
+    Console.WriteLine($"  noises [{string.Join(", ", NoiseManager.Noises.Select(n => $"{n.type} at {n.position}"))}]");
+    Console.WriteLine($"  explosions [{string.Join(", ", DamageUtil.Explosions.Select(e => $"{e.Damage} at {e.Position}"))}], lights {FX_Manager.Lights.Count}, sounds [{string.Join(", ", weapon.Sound.m_posted)}]");
+    Console.WriteLine($"  shot delay firing {firingShotDelay:0.###}, after {archetype.ShotDelay:0.###}, cost of bullet {archetype.CostOfBullet:0.###}");
+}

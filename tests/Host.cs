@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using BepInEx.IL2CPP;
+using BulletWeaponPlus;
+using Gear;
 using GameData;
 using GTFO.API;
 using MTFO.Managers;
@@ -25,10 +27,19 @@ static class Host
         AssetAPI.InvokeOnStartupAssetsLoaded();
     }
 
-    /// <summary>Fresh game data, as at the start of a session.</summary>
+    /// <summary>Fresh game data and a fresh level, as at the start of a session.</summary>
     public static void Start()
     {
         GameDataInit.Initialize();
+        StandInLevel.Build();
+    }
+
+    /// <summary>A weapon spawned with these settings as its archetype's entry, or with none.</summary>
+    public static BulletWeapon Spawn(uint archetypeID, AdvancedArchetypeSettings settings)
+    {
+        CustomDatablockManager.Settings.Remove(archetypeID);
+        if (settings != null) CustomDatablockManager.Settings[archetypeID] = new AdvancedArchetypeDatablock { ArchetypeID = archetypeID, InternalEnabled = true, AdvancedArchetype = settings };
+        return StandInLevel.SpawnWeapon(archetypeID);
     }
 
     public static string Capture(Action action)

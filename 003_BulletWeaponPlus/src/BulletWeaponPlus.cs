@@ -315,6 +315,7 @@ namespace BulletWeaponPlus
                     // The next cast starts 0.1 units past the hit point along fireDir, so it
                     // begins beyond the surface just hit.
                     pos = m_LocalRayData.rayHit.point + m_LocalRayData.fireDir * 0.1f;
+                    BulletWeapon.BulletHit(m_LocalRayData, true, totalDist, instance.m_damageSearchID);
                     totalDist += m_LocalRayData.rayHit.distance;
                     // Range left shrinks by the distance covered; e.g. 100 max with a hit at 30
                     // leaves 70.

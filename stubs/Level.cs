@@ -1,7 +1,7 @@
 // Stand-in for a level as the game builds it: the local player, as master, with camera, item
 // holder, inventory and locomotion, carrying a bio tracker; a teammate; two enemies ahead on one
 // line, one behind the other; a wall behind them. Weapons are spawned for the local player as
-// its gear would be.
+// its gear would be, and items that can be thrown are registered as the level's assets.
 using FX_EffectSystem;
 using Enemies;
 using GameData;
@@ -63,6 +63,20 @@ public static class StandInLevel
         agent.CourseNode = new AIGraph.AIG_CourseNode();
         if (radius > 0f) agent.gameObject.AddComponent<SphereCollider>().radius = radius;
         return agent;
+    }
+
+    /// <summary>
+    /// Registers the prefab of a thrown item of that ID: an inactive object with a model, the
+    /// item's component, a rigidbody and a collider.
+    /// </summary>
+    public static void RegisterItemPrefab<T>(uint itemID) where T : ItemEquippable
+    {
+        var prefab = new GameObject("Item" + itemID) { active = false };
+        new GameObject("Model").transform.parent = prefab.transform;
+        prefab.AddComponent<T>();
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<SphereCollider>().radius = 0.2f;
+        ItemReplicationManager.ItemPrefabs[itemID] = prefab;
     }
 
     /// <summary>

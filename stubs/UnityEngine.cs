@@ -182,6 +182,10 @@ namespace UnityEngine
             return (T)(Object)copy;
         }
 
+        /// <summary>The components of that type on active objects.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            GameObject.s_All.Where(g => g.activeInHierarchy).SelectMany(g => g.m_Components.OfType<T>()).ToArray();
+
         internal virtual void DestroyObject() { }
     }
 

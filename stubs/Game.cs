@@ -675,7 +675,7 @@ public class ItemReplicationWrapper : ISyncedItem
     public Item GetItem() => Replicator.Item;
 }
 
-public enum ItemMode { Pickup, ProjectileSyncedMaster }
+public enum ItemMode { ProjectileSyncedMaster }
 
 public static class ItemReplicationManager
 {

@@ -403,7 +403,6 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => m_Properties[name] = value;
         public void SetFloat(string name, float value) => m_Properties[name] = value;
-        public Color GetColor(string name) => (Color)m_Properties[name];
         public float GetFloat(string name) => (float)m_Properties[name];
     }
 

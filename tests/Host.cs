@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using BepInEx.IL2CPP;
 using BulletWeaponPlus;
+using Enemies;
 using Gear;
 using GameData;
 using GTFO.API;
@@ -26,6 +27,9 @@ static class Host
         GameDataInit.Initialize();
         AssetAPI.InvokeOnStartupAssetsLoaded();
     }
+
+    public static EnemyAgent Enemy1 => StandInLevel.Enemies[0];
+    public static EnemyAgent Enemy2 => StandInLevel.Enemies[1];
 
     /// <summary>Fresh game data and a fresh level, as at the start of a session.</summary>
     public static void Start()

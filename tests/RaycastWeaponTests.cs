@@ -1,19 +1,17 @@
 using System;
 using System.Linq;
 using BulletWeaponPlus;
-using Enemies;
 using FX_EffectSystem;
 using Gear;
 using Player;
 using UnityEngine;
 using Xunit;
+using static Host;
 
 public class RaycastWeaponTests
 {
     public RaycastWeaponTests() => Host.Start();
 
-    static EnemyAgent Enemy1 => StandInLevel.Enemies[0];
-    static EnemyAgent Enemy2 => StandInLevel.Enemies[1];
     static PlayerAgent Player => StandInLevel.LocalPlayer;
 
     [Fact]

@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using BulletWeaponPlus;
 using ChainedPuzzles;
-using Enemies;
 using SNetwork;
 using UnityEngine;
 using Xunit;
+using static Host;
 
 public class SpecialWeaponTests
 {
     public SpecialWeaponTests() => Host.Start();
 
-    static EnemyAgent Enemy1 => StandInLevel.Enemies[0];
-    static EnemyAgent Enemy2 => StandInLevel.Enemies[1];
 
     /// <summary>The shotgun (damage 10, no spread) with these settings, wielded.</summary>
     static T Wield<T>(AdvancedArchetypeSettings settings) where T : BulletWeaponPlus.BulletWeaponPlus

@@ -362,7 +362,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            var behaviours = GameObject.s_All.Where(g => g.activeInHierarchy).SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToList();
+            var behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (var behaviour in behaviours.Where(b => !b.m_Started))
             {
                 behaviour.m_Started = true;
@@ -520,7 +520,7 @@ namespace UnityEngine
         /// <summary>Moves each rigidbody; OnCollisionEnter is sent on its first contact with another collider.</summary>
         internal static void Simulate(float deltaTime)
         {
-            foreach (var body in GameObject.s_All.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody>()).Where(b => b != null).ToList())
+            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
             {
                 if (body.useGravity) body.velocity += gravity * deltaTime;
                 var own = body.GetComponent<SphereCollider>();

@@ -71,6 +71,18 @@ public class RaycastWeaponTests
     }
 
     [Fact]
+    public void PelletsSpreadAroundTheConeOnAWeaponOfOnePellet()
+    {
+        var weapon = Host.Spawn(1, new AdvancedArchetypeSettings { ShotgunSettings = { Enabled = true, ShotgunBulletCount = 5, ShotgunConeSize = 5f } });
+        var hits = new System.Collections.Generic.List<Vector3>();
+        weapon.GetComponent<BulletWeaponPlus.BulletWeaponPlus>().a_OnBulletHit += hits.Add;
+        weapon.OnWield();
+        weapon.Fire();
+        Assert.Equal(4, hits.Count(hit => hit.z > 20f));
+        Assert.Equal(5, hits.Distinct().Count());
+    }
+
+    [Fact]
     public void PelletCountBelowOneFiresOne()
     {
         var weapon = Host.Spawn(2, new AdvancedArchetypeSettings { ShotgunSettings = { Enabled = true, ShotgunBulletCount = 0 } });
@@ -92,25 +104,32 @@ public class RaycastWeaponTests
     [Fact]
     public void PiercingGoesThroughEnemiesAndStopsAtTheWallAndAtTheLimit()
     {
-        var weapon = Host.Spawn(3, new AdvancedArchetypeSettings());
+        var weapon = Host.Spawn(3, new AdvancedArchetypeSettings { ExplosiveBullets = { Enabled = true } });
         weapon.ArchetypeData.PiercingDamageCountLimit = 5;
         weapon.OnWield();
         weapon.Fire();
         Assert.Equal((50f, 50f), (Enemy1.Health, Enemy2.Health));
         Assert.Equal(22f, FX_Manager.EffectTargetPosition.z, 3);
+        Assert.Equal(3, DamageUtil.Explosions.Count);
 
         weapon.ArchetypeData.PiercingDamageCountLimit = 1;
         weapon.Fire();
         Assert.Equal((0f, 50f), (Enemy1.Health, Enemy2.Health));
+
+        // Out of range of the wall, the cast after the second enemy finds nothing and sets off nothing.
+        (weapon.ArchetypeData.PiercingDamageCountLimit, weapon.MaxRayDist) = (5, 20f);
+        DamageUtil.Explosions.Clear();
+        weapon.Fire();
+        Assert.Equal(new[] { 9.5f, 14.5f }, DamageUtil.Explosions.Select(e => e.Position.z));
     }
 
     [Fact]
-    public void ExplosiveBulletsDetonateAtTheHitSparingPlayersUnlessFriendlyFire()
+    public async System.Threading.Tasks.Task ExplosiveBulletsDetonateAtTheHitSparingPlayersUnlessFriendlyFire()
     {
         foreach (var friendlyFire in new[] { false, true })
         {
             Host.Start();
-            var weapon = Host.Spawn(2, new AdvancedArchetypeSettings { ExplosiveBullets = { Enabled = true, Radius = 4f, Damage = 5f, FriendlyFireEnabled = friendlyFire } });
+            var weapon = Host.Spawn(2, new AdvancedArchetypeSettings { ExplosiveBullets = { Enabled = true, Radius = 4f, Damage = 5f, FriendlyFireEnabled = friendlyFire, VFX = { Lifetime = 2f } } });
             weapon.OnWield();
             weapon.Fire();
             Assert.Equal((85f, 100f), (Enemy1.Health, Enemy2.Health));
@@ -118,6 +137,8 @@ public class RaycastWeaponTests
             Assert.Equal(704948356u, Assert.Single(weapon.Sound.m_posted));
             Assert.Single(FX_Manager.Lights);
         }
+        await System.Threading.Tasks.Task.Delay(300);
+        Assert.True(FX_Manager.Lights[0].m_allocated);
     }
 
     [Fact]
@@ -146,19 +167,20 @@ public class RaycastWeaponTests
     [Fact]
     public void SilencerAlertsEnemiesInSightAtMostOnceASecond()
     {
+        Enemy2.gameObject.name = Enemy1.gameObject.name;
         var weapon = Host.Spawn(2, new AdvancedArchetypeSettings { SilencerSettings = { Enabled = true, EnemyHardAlertRadius = 12f, EnemySoftAlertRadius = 40f } });
         weapon.OnWield();
         Frame.Step();
         weapon.Fire();
         weapon.Fire();
-        Assert.Equal(new[] { (NM_NoiseType.Detectable, Enemy1.Position), (NM_NoiseType.InstaDetect, Enemy2.Position) }, Alerts());
+        Assert.Equal(new[] { (NM_NoiseType.InstaDetect, Enemy1.Position), (NM_NoiseType.Detectable, Enemy2.Position) }, Alerts());
         Assert.Equal(PlayerAgent.NoiseType.None, Player.Noise);
 
         Enemy2.transform.position = new Vector3(0f, 0f, 30f);
         NoiseManager.Noises.Clear();
         Frame.Step(1f);
         weapon.Fire();
-        Assert.Equal(new[] { (NM_NoiseType.Detectable, Enemy1.Position) }, Alerts());
+        Assert.Equal(new[] { (NM_NoiseType.InstaDetect, Enemy1.Position) }, Alerts());
 
         static (NM_NoiseType, Vector3)[] Alerts() => NoiseManager.Noises.Where(n => n.noiseMaker != null).Select(n => (n.type, n.position)).ToArray();
     }

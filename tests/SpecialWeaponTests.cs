@@ -82,7 +82,7 @@ public class SpecialWeaponTests
     }
 
     [Fact]
-    public void ThrownItemDamagesWhatItHitsAndDespawnsAfterItsLifespan()
+    public void ThrownItemDamagesWhatItHitsAndDespawnsAfterTheDelayOrItsLifespan()
     {
         StandInLevel.RegisterItemPrefab<PhysicsProjectile>(30);
         var thrower = Wield<BulletWeaponPlus_Throwable>(new AdvancedArchetypeSettings
@@ -98,7 +98,16 @@ public class SpecialWeaponTests
         for (int frame = 0; frame < 6; frame++) Frame.Step();
         Assert.Equal(90f, Enemy1.Health);
         Assert.Equal(10f, Assert.Single(DamageUtil.Explosions, e => e.Position.z < 11f).Position.z, 0);
+        Assert.True(item.transform.position.y < -900f);
+        Frame.Step(3f);
+        Assert.Empty(Object.FindObjectsOfType<PhysicsProjectile>());
 
+        // Not hidden, the item flies on after a hit until its lifespan ends.
+        ItemReplicationManager.ItemPrefabs[30].GetComponent<PhysicsProjectile>().m_HiddenDuringCollisionDespawn = false;
+        thrower.m_Weapon.Fire();
+        for (int frame = 0; frame < 6; frame++) Frame.Step();
+        Frame.Step(3f);
+        Assert.Single(Object.FindObjectsOfType<PhysicsProjectile>());
         Frame.Step(15f);
         Assert.Empty(Object.FindObjectsOfType<PhysicsProjectile>());
     }

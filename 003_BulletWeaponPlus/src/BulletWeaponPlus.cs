@@ -320,13 +320,13 @@ namespace BulletWeaponPlus
                     // Range left shrinks by the distance covered; e.g. 100 max with a hit at 30
                     // leaves 70.
                     m_LocalRayData.maxRayDist -= m_LocalRayData.rayHit.distance;
+                    a_OnBulletHit?.Invoke(m_LocalRayData.rayHit.point);
                 }
                 else
                 {
                     stopBullet = true;
                     FX_Manager.EffectTargetPosition = m_Owner.FPSCamera.CameraRayPos;
                 }
-                a_OnBulletHit?.Invoke(m_LocalRayData.rayHit.point);
                 Weapon.s_weaponRayData = m_LocalRayData;
                 count++;
             }
@@ -405,9 +405,9 @@ namespace BulletWeaponPlus
             SetupAdvancedArchetype(instance);
             instance.SetupEffects();
 
-            // Angle step between outer pellets, from the archetype's own pellet count minus the
+            // Angle step between outer pellets, from the pellet count that Fire uses minus the
             // centre pellet.
-            m_segmentSize = MathUtil.DegreeToRadian(360f / (instance.ArchetypeData.ShotgunBulletCount - 1f));
+            m_segmentSize = MathUtil.DegreeToRadian(360f / (m_AdvancedArchetype.ShotgunSettings.ShotgunBulletCount - 1f));
 
 
             L.Error(instance.m_archeType.GetType().ToString());

@@ -357,7 +357,7 @@ namespace BulletWeaponPlus
                 float lerpAltB = Mathf.Lerp(startCol.b, endCol.b, lerpVal * 2);
 
                 // i don't know why these need to be 1000 times higher, but they do, otherwise they fade like a painting in the sun :P
-                float lerpFade = Mathf.Lerp(0.0005f * m_BeamSettings.VFXIntensity, 0, lerpVal);
+                float lerpFade = Mathf.Lerp(0.0005f, 0, lerpVal);
 
                 // fade for decay animation
                 float lerpScale = Mathf.Lerp(1.0f, 0.5f, lerpVal);

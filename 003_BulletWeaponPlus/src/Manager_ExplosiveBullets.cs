@@ -43,9 +43,9 @@ namespace BulletWeaponPlus
                 a = m_ExplosionSettings.VFX.Alpha
             };
 
-            // The lifetime is turned into a number using the current frame time, then passed on as
-            // milliseconds to Task.Delay; for example 0.5 / 0.016 gives 32.
-            var lifeTime = Mathf.CeilToInt(m_ExplosionSettings.VFX.Lifetime / Time.deltaTime);
+            // The lifetime in seconds is passed on as milliseconds to Task.Delay; for example 0.5
+            // gives 500.
+            var lifeTime = Mathf.CeilToInt(m_ExplosionSettings.VFX.Lifetime * 1000f);
 
             LightFlash(position,
                 color,
@@ -73,7 +73,7 @@ namespace BulletWeaponPlus
         private static async Task LightFlash(Vector3 pos, Color color, float radius, float intensity, int lifetime)
         {
             FX_PointLight pointLight = null;
-            FX_Manager.TryAllocateFXLight(ref pointLight, false);
+            if (!FX_Manager.TryAllocateFXLight(ref pointLight, false)) return;
             pointLight.SetColor(color);
             pointLight.SetRange(radius);
             pointLight.m_intensity = intensity;

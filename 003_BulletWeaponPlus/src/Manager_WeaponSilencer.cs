@@ -56,7 +56,7 @@ namespace BulletWeaponPlus
                 radiusMin = 0.01f,
                 radiusMax = 1,
                 yScale = 1f,
-                type = NM_NoiseType.InstaDetect,
+                type = NM_NoiseType.Detectable,
                 includeToNeightbourAreas = true,
                 raycastFirstNode = true
             };
@@ -66,7 +66,7 @@ namespace BulletWeaponPlus
                 radiusMin = 0.01f,
                 radiusMax = 1,
                 yScale = 1,
-                type = NM_NoiseType.Detectable,
+                type = NM_NoiseType.InstaDetect,
                 includeToNeightbourAreas = true,
                 raycastFirstNode = true,
 
@@ -90,7 +90,7 @@ namespace BulletWeaponPlus
             // hard or soft.
             var hits = Physics.OverlapSphere(m_Owner.Position, Mathf.Max(m_SoftAlert_Radius, m_HardAlert_Radius), LayerManager.MASK_ENEMY_DAMAGABLE);
 
-            List<string> enemies = new List<string>();
+            List<EnemyAgent> enemies = new List<EnemyAgent>();
 
             foreach (var hit in hits)
             {
@@ -108,14 +108,13 @@ namespace BulletWeaponPlus
                     continue;
                 }
 
-                // Several limb colliders share one enemy; the object name keeps each enemy to one
-                // alert.
-                if (enemies.Contains(enemy.gameObject.name))
+                // Several limb colliders share one enemy; the list keeps each enemy to one alert.
+                if (enemies.Contains(enemy))
                 {
                     continue;
                 }
 
-                enemies.Add(enemy.gameObject.name);
+                enemies.Add(enemy);
 
                 // Any world geometry between the eyes means that enemy gets no alert at all.
                 if (!Physics.Linecast(m_Owner.EyePosition, enemy.EyePosition, LayerManager.MASK_WORLD))

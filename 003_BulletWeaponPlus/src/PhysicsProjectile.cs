@@ -92,7 +92,7 @@ namespace BulletWeaponPlus {
 
             // This branch moves the projectile 1000 units down, stops it, and despawns it
             // m_CollisionDespawnDelay seconds later (3 s by default).
-            if (!m_HiddenDuringCollisionDespawn) {
+            if (m_HiddenDuringCollisionDespawn) {
                 gameObject.transform.Translate(new Vector3(0, -1000, 0));
                 m_Rigidbody.useGravity = false;
                 m_Rigidbody.velocity = Vector3.zero;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using BulletWeaponPlus;
 using FX_EffectSystem;
 using Gear;
@@ -74,7 +76,7 @@ public class RaycastWeaponTests
     public void PelletsSpreadAroundTheConeOnAWeaponOfOnePellet()
     {
         var weapon = Host.Spawn(1, new AdvancedArchetypeSettings { ShotgunSettings = { Enabled = true, ShotgunBulletCount = 5, ShotgunConeSize = 5f } });
-        var hits = new System.Collections.Generic.List<Vector3>();
+        var hits = new List<Vector3>();
         weapon.GetComponent<BulletWeaponPlus.BulletWeaponPlus>().a_OnBulletHit += hits.Add;
         weapon.OnWield();
         weapon.Fire();
@@ -124,7 +126,7 @@ public class RaycastWeaponTests
     }
 
     [Fact]
-    public async System.Threading.Tasks.Task ExplosiveBulletsDetonateAtTheHitSparingPlayersUnlessFriendlyFire()
+    public async Task ExplosiveBulletsDetonateAtTheHitSparingPlayersUnlessFriendlyFire()
     {
         foreach (var friendlyFire in new[] { false, true })
         {
@@ -137,7 +139,7 @@ public class RaycastWeaponTests
             Assert.Equal(704948356u, Assert.Single(weapon.Sound.m_posted));
             Assert.Single(FX_Manager.Lights);
         }
-        await System.Threading.Tasks.Task.Delay(300);
+        await Task.Delay(300);
         Assert.True(FX_Manager.Lights[0].m_allocated);
     }
 
